@@ -1,0 +1,11 @@
+namespace IXVEVO.Driver.Tools.PrintManagement
+{
+    public class csvoperations
+    {
+        public csvoperations()
+        {
+
+        }
+    }
+
+}
