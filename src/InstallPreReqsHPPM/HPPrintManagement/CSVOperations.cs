@@ -6,6 +6,12 @@ namespace IXVEVO.Driver.Tools.PrintManagement
         {
 
         }
+
+        public string InstallCsv { get; set; }
+
+        public string UpdateCsv { get; set; }
+
+        public string MigrateCsv { get; set; }
     }
 
 }
