@@ -64,7 +64,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement.Tests
         [Fact]
         public void NoQueuesOrNoExportFileFail()
         {
-                        Assert.Contains("No Valid Printers found .. exiting..", Run("migrate", "-m", "-f", "next.inf"));
+            Assert.Contains("No Valid Printers found .. exiting..", Run("migrate", "-m", "-f", "next.inf"));
             Assert.Contains("Import of print Queue failed!", Run("migrate", "-i", "-f", "next.inf"));
         }
     }
