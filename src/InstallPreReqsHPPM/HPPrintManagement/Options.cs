@@ -51,7 +51,7 @@ namespace IXVEVO.Driver.Tools.PrintManagementLib
                     case "-a": objQueue.PortAddress = strValue; break;
                     case "--np": objQueue.NoPort = true; break;
                     case "--snmpcom": objQueue.SNMPCommunity = strValue; break;
-                    case "--portnum": objQueue.PortNumber = int.Parse(strValue); break;
+                    case "--portnum" when int.TryParse(strValue, out objQueue.PortNumber): break;
                     case "-c": objQueue.Comment = strValue; break;
                     case "-l": objQueue.Location = strValue; break;
                     case "--x": objQueue.StrictQSwitch = true; break;
