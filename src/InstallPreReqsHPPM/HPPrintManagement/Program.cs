@@ -107,7 +107,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
             try
             {
                 IPAddress[] ipAddresses = Dns.GetHostAddresses(PortAddress);
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
                 PingReply reply = ping.Send(ipAddresses.ElementAt(0));
                 if (reply != null && reply.Status == IPStatus.Success)
                 {
