@@ -490,9 +490,9 @@ namespace IXVEVO.Driver.Tools.PrintManagement
                     while (!csvParser.EndOfData)
                     {
                         string[] fields = csvParser.ReadFields();
-                        remoteParent = fields[1];
-                        if (!fields[1].Equals("") && !fields[1].Equals(""))
+                        if (!fields[0].Equals("") && !fields[1].Equals(""))
                         {
+                            remoteParent = fields[1];
                             csvDict.Add(fields[0]);
                         }
 
