@@ -245,7 +245,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
         private static void Migration(Options Options)
         {
             FindQAttributes objObj = new FindQAttributes();
-            var QAttributesDict = objObj.FindQAttributesForHP();          
+            var operationState = objObj.FindQAttributesForHP();          
             List<String> removeqList = new List<String>();
             if (csvMigSwt)
             {
@@ -261,7 +261,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
                     FindQAttributes.PrinterDict.Remove(printer);
                 }
             }
-            if (QAttributesDict == 100)
+            if (operationState == 100)
             {
                 Console.WriteLine("No Valid Printers found .. exiting..");
                 logger.Error("No Valid Printers found .. exiting..", "Migration");
@@ -270,9 +270,9 @@ namespace IXVEVO.Driver.Tools.PrintManagement
             else
             {
                 InstallHelper objInstall = new InstallHelper(Options);
-                if (!csvMigSwt) QAttributesDict = objInstall.InitializeInstall();
-                else QAttributesDict = objInstall.InitializeInstall(true);
-                if (QAttributesDict == 0)
+                if (!csvMigSwt) operationState = objInstall.InitializeInstall();
+                else operationState = objInstall.InitializeInstall(true);
+                if (operationState == 0)
                 {
                     initilizeCoreDriverLogs();
                     Console.WriteLine("Migration Completed Successfully.");
@@ -289,8 +289,8 @@ namespace IXVEVO.Driver.Tools.PrintManagement
         private static void RemoteExportMigration(Options Options)
         {
             FindQAttributes objObj = new FindQAttributes();
-            var QAttributesDict = objObj.FindQAttributesForHP();
-            if (QAttributesDict == 100)
+            var operationState = objObj.FindQAttributesForHP();
+            if (operationState == 100)
             {
                 Console.WriteLine("No Valid Printers found .. exiting..");
                 logger.Error("No Valid Printers found .. exiting..", "RemoteExportMigration");
@@ -299,8 +299,8 @@ namespace IXVEVO.Driver.Tools.PrintManagement
             else
             {
                 InstallHelper objInstall = new InstallHelper(Options);
-                QAttributesDict = objInstall.InitializeExport();
-                if (QAttributesDict == 0)
+                operationState = objInstall.InitializeExport();
+                if (operationState == 0)
                 {
                     XMLHelper xmlHelper = new XMLHelper();
                     bool xmlStoreFlag = xmlHelper.WriteQAttributesToXML();
@@ -326,8 +326,8 @@ namespace IXVEVO.Driver.Tools.PrintManagement
             if (FindQAttributes.PrinterDict != null)
             {
                 InstallHelper objInstall = new InstallHelper(Options);
-                var QAttributesDict = objInstall.InitializeImportInstall();
-                if (QAttributesDict == 0)
+                var operationState = objInstall.InitializeImportInstall();
+                if (operationState == 0)
                 {
                     initilizeCoreDriverLogs();
                     Console.WriteLine("Migrated all Queues successfully.");
