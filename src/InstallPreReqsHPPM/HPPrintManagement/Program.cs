@@ -244,8 +244,8 @@ namespace IXVEVO.Driver.Tools.PrintManagement
 
         private static void Migration(Options Options)
         {
-            FindQAttributes objObj = new FindQAttributes();
-            var operationState = objObj.FindQAttributesForHP();          
+            FindQAttributes objFindQAttributes = new FindQAttributes();
+            var operationState = objFindQAttributes.FindQAttributesForHP();          
             List<String> removeqList = new List<String>();
             if (csvMigSwt)
             {
@@ -288,8 +288,8 @@ namespace IXVEVO.Driver.Tools.PrintManagement
 
         private static void RemoteExportMigration(Options Options)
         {
-            FindQAttributes objObj = new FindQAttributes();
-            var operationState = objObj.FindQAttributesForHP();
+            FindQAttributes objFindQAttributes = new FindQAttributes();
+            var operationState = objFindQAttributes.FindQAttributesForHP();
             if (operationState == 100)
             {
                 Console.WriteLine("No Valid Printers found .. exiting..");
