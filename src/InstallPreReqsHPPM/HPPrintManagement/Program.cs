@@ -18,12 +18,12 @@ namespace IXVEVO.Driver.Tools.PrintManagement
 {
     class Program
     {
-        public static List<string> csvDict;
+        public static List<string> csvQueueNames;
         public static bool csvMigSwt;
         static void Main(string[] args)
         {
             Options objOptions = new Options();
-            csvDict = new List<string>();
+            csvQueueNames = new List<string>();
             if (args.Length > 0)
             {
                 objOptions.VPopulateOptionsInfo(args);
@@ -251,7 +251,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
             {
                 foreach (var pair in FindQAttributes.PrinterDict)
                 {
-                    if (!csvDict.Contains(pair.Key))
+                    if (!csvQueueNames.Contains(pair.Key))
                     {
                         removeqList.Add(pair.Key);
                     }
@@ -493,7 +493,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
                         if (!fields[0].Equals("") && !fields[1].Equals(""))
                         {
                             remoteParent = fields[1];
-                            csvDict.Add(fields[0]);
+                            csvQueueNames.Add(fields[0]);
                         }
 
                     }
