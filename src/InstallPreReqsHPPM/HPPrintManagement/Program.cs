@@ -56,8 +56,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
             }
             else
             {
-                var newargs = new String[] { "help" };
-                objOptions.VPopulateOptionsInfo(newargs);
+                objOptions.VPopulateOptionsInfo(new String[] { "help" });
             }
             int timeout = 8;
             var cancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(timeout)).Token;
@@ -78,17 +77,16 @@ namespace IXVEVO.Driver.Tools.PrintManagement
         {
             while (counterEndValue > 0)
             {
-                Console.Title = string.Format($"Will autoclose in {counterEndValue} seconds", counterEndValue);
+                Console.Title = $"Will autoclose in {counterEndValue} seconds";
 
                 if (cancellationToken.IsCancellationRequested)
                 {
                     return;
                 }
 
-                var delayTask = Task.Delay(interval, cancellationToken);
                 try
                 {
-                    await delayTask;
+                    await Task.Delay(interval, cancellationToken);
                     counterEndValue--;
                 }
                 catch (TaskCanceledException)
@@ -123,7 +121,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
             }
             catch (Exception ex)
             {
-                logger.Error("Address validation failed." + "" + ex, "CheckValidAddress");
+                logger.Error("Address validation failed." + ex, "CheckValidAddress");
                 return false;
             }
 
@@ -303,8 +301,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
                 if (operationState == 0)
                 {
                     XMLHelper xmlHelper = new XMLHelper();
-                    bool xmlStoreFlag = xmlHelper.WriteQAttributesToXML();
-                    if (xmlStoreFlag)
+                    if (xmlHelper.WriteQAttributesToXML())
                     {
                         Console.WriteLine("Successfully Exported all selected Print Queues.");
                         logger.Info("Successfully Exported all selected Print Queues.", "RemoteExportMigration");
@@ -361,8 +358,7 @@ namespace IXVEVO.Driver.Tools.PrintManagement
                 string[] pathArray = Directory.GetFiles(folderName, "*.config");
                 if (pathArray != null && pathArray.Length > 0)
                 {
-                    folderName = pathArray[0];
-                    File.Copy(folderName, driverpath, true);
+                    File.Copy(pathArray[0], driverpath, true);
                 }
             }
             catch (Exception ex)
